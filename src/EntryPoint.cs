@@ -5,9 +5,7 @@ using System.Runtime.InteropServices;
 using Awesome.Iiko.ViewSession;
 using Plugin.Extensions;
 using Resto.Front.Api.Attributes;
-using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Organization;
-using Resto.Front.Api.Data.View;
 using Serilog;
 using Serilog.Events;
 using Serilog.Sinks.Http;
@@ -65,7 +63,7 @@ namespace Plugin
                 .Enrich.WithProperty("SourceName", Consts.SourceName)
                 .Enrich.WithProperty("ReleaseVersion", Consts.ReleaseVersion)
                 .Enrich.WithProperty("ReleaseType", Consts.ReleaseType)
-                .WriteTo.Http(Consts.ElkUrl)
+                .WriteTo.Http(Consts.ElkUrl, queueLimitBytes: null)
                 .WriteTo.Sentry(item =>
                 {
                     item.Dsn = Consts.SentryDsn;
@@ -156,8 +154,9 @@ namespace Plugin
     {
         public const int PluginLicenseModuleId = 21016318;
         
-        public const string SentryDsn = "<SENTRY_DSN>";
-        public const string ElkUrl = "https://logs.example";
+        // Settings, so both can point at this machine; with no SENTRY_DSN the error tracker stays off.
+        public static string SentryDsn => Environment.GetEnvironmentVariable("SENTRY_DSN");
+        public static string ElkUrl => Environment.GetEnvironmentVariable("ELK_URL") ?? "https://logs.example";
 
         public const string ReleaseVersion = "9.4.18";
         public const string ReleaseType = "dev";
