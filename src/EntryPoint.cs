@@ -90,13 +90,13 @@ namespace Plugin
         
         private static void AddIikoTags(Sentry.Serilog.SentrySerilogOptions item)
         {
-            var mTerminal = Resto.Front.Api.PluginContext.Operations.GetHostTerminal();
-            item.DefaultTags.Add("TerminalId", mTerminal.Id.ToString());
-            item.DefaultTags.Add("TerminalName", mTerminal.Name);
+            var terminal = Resto.Front.Api.PluginContext.Operations.GetHostTerminal();
+            item.DefaultTags.Add("TerminalId", terminal.Id.ToString());
+            item.DefaultTags.Add("TerminalName", terminal.Name);
             
-            var mRestaurant = Resto.Front.Api.PluginContext.Operations.GetHostRestaurant();
-            item.DefaultTags.Add("RestaurantName", mRestaurant.Name);
-            item.DefaultTags.Add("DepartmentCode", mRestaurant.DepartmentCode);
+            var restaurant = Resto.Front.Api.PluginContext.Operations.GetHostRestaurant();
+            item.DefaultTags.Add("RestaurantName", restaurant.Name);
+            item.DefaultTags.Add("DepartmentCode", restaurant.DepartmentCode);
         }
 
         /// <summary>
